@@ -1,0 +1,13 @@
+using System;
+using System.Threading.Tasks;
+
+namespace ObbeVan.Services
+{
+    public interface IConsent
+    {
+        /// <summary>
+        /// Callbacks report the consent result or an error.
+        /// </summary>
+        Task InitConsentAsync(Action<bool, bool> onRequestedNpa, Action onError);
+    }
+}
