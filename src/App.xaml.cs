@@ -3,7 +3,6 @@ using ObbeVan.ViewModels;
 using ObbeVan.Views;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using Rg.Plugins.Popup.Popups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObbeVan.Resx;

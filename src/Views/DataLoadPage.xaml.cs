@@ -24,7 +24,7 @@ namespace ObbeVan.Views
             {
                 // The timestamp line is added only when a saved date exists; otherwise the XAML
                 // text stays unchanged.
-                LoadDataText.Text = AppResources.LoadDataText + "\n(GMT+3) " + dataDate;
+                LoadDataText.Text = string.Format(AppResources.LoadDataText, "(GMT+3) " + dataDate);
             }
         }
 

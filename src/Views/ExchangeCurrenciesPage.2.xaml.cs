@@ -1,7 +1,6 @@
 using System;
 using ObbeVan.Contents;
 using ObbeVan.Models;
-using ObbeVan.Models.DB;
 using ObbeVan.Shared;
 using ObbeVan.ViewModels;
 using Xamarin.Essentials;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ObbeVan.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExchangeCurrenciesPage : ContentPage
     {
         PickerLabel FromCyLabel;
@@ -28,14 +26,6 @@ namespace ObbeVan.Views
         BoxView ReserveSort;
         ListViewWithScroll RatesListView;
         FloatingActionButtonView FloatingActionButtonAdd;
-
-        public ExchangeCurrenciesPage()
-        {
-            InitializeComponent();
-
-            // This must follow InitializeComponent, because RatesListView is null until that runs.
-            RatesListView.RefreshCommand = new Command(ForceUpdateRates);
-        }
 
         /// <summary>
         /// ProvideValue is given a null service provider, so TranslateExtension must not rely on
@@ -295,117 +285,6 @@ namespace ObbeVan.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-        }
-
-        void ReverseExchange_OnTapped(object sender, EventArgs e)
-        {
-            // ReverseExchange returns the context to use next; with no ExchangeCurrenciesViewModel
-            // bound, the context becomes null.
-            BindingContext = (BindingContext as ExchangeCurrenciesViewModel)?.ReverseExchange();
-        }
-
-        async void OnChangerSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Clearing SelectedItem below raises ItemSelected again with null, so this check ends
-            // that second call.
-            if (RatesListView.SelectedItem == null)
-                return;
-
-            // The external link opens first and the office page is pushed only after OpenAsync
-            // completes; an exception here skips both the push and the reset.
-            await Launcher.OpenAsync(new Uri(($"https://www.rates-portal.example/click.php?id={((ExchangedRate)RatesListView.SelectedItem).Current.Id}")));
-            await Navigation.PushAsync(new ExchangeRatePage((ExchangedRate)RatesListView.SelectedItem));
-            // Resetting the selection lets the same office be tapped again; otherwise ItemSelected
-            // would not fire for it.
-            RatesListView.SelectedItem = null;
-        }
-
-        /// <summary>
-        /// IsAccessed signals refusal by throwing ArgumentException. When the "from" currency is
-        /// refused, the "to" currency is tried; if that one passes, the "from" choice is cleared
-        /// and its picker opens empty. If both are refused, nothing happens and no message is
-        /// shown.
-        /// </summary>
-        async void FromCyLabel_OnClicked(object sender, EventArgs e)
-        {
-            var viewModel = (BindingContext as ExchangeCurrenciesViewModel);
-            if (viewModel == null) return;
-
-            // Any exception other than ArgumentException is shown to the user and never rethrown,
-            // since an async void handler has no caller to catch it.
-            try
-            {
-                await viewModel.IsAccessed(viewModel.FromCurrency);
-                FromCy.Focus();
-            }
-            catch (ArgumentException)
-            {
-                try
-                {
-                    await viewModel.IsAccessed(viewModel.ToCurrency);
-
-                    viewModel.FromCurrency = null;
-                    FromCy.Focus();
-                }
-                catch (ArgumentException)
-                {
-                    // ignored
-                }
-                catch (Exception ex)
-                {
-                    MessagesService.ShowError(ex.Message);
-                }
-            }
-            catch (Exception ex)
-            {
-                MessagesService.ShowError(ex.Message);
-            }
-        }
-
-        /// <summary>
-        /// Mirror of FromCyLabel_OnClicked with the two currencies swapped; keep the two in step.
-        /// </summary>
-        async void ToCyLabel_OnClicked(object sender, EventArgs e)
-        {
-            var viewModel = (BindingContext as ExchangeCurrenciesViewModel);
-            if (viewModel == null) return;
-
-            try
-            {
-                await viewModel.IsAccessed(viewModel.ToCurrency);
-                ToCy.Focus();
-            }
-            catch (ArgumentException)
-            {
-                try
-                {
-                    await viewModel.IsAccessed(viewModel.FromCurrency);
-
-                    viewModel.ToCurrency = null;
-                    ToCy.Focus();
-                }
-                catch (ArgumentException)
-                {
-                    // ignored
-                }
-                catch (Exception ex)
-                {
-                    MessagesService.ShowError(ex.Message);
-                }
-            }
-            catch (Exception ex)
-            {
-                MessagesService.ShowError(ex.Message);
-            }
-        }
-
-        /// <summary>
-        /// Passing true asks UpdateExchangeFormCommand for a forced refresh; it is used for
-        /// pull-to-refresh.
-        /// </summary>
-        void ForceUpdateRates()
-        {
-            (BindingContext as ExchangeCurrenciesViewModel)?.UpdateExchangeFormCommand.Execute(true);
         }
     }
 }

@@ -1,5 +1,3 @@
-using ObbeVan.Data.Models;
-using Rg.Plugins.Popup.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Essentials;
@@ -8,119 +6,15 @@ using Xamarin.Forms.Xaml;
 
 namespace ObbeVan.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExchangeCurrenciesPage : ContentPage
     {
-        #region Constants
-
-        private const int STATUSBAR_HEIGHT_IN_PX = 60;
-
-        #endregion
-
-        #region Service fields
-
-        /// <summary>
-        /// Static, so the collected currencies outlive the page and are shared by every instance;
-        /// they are filled only while either list is empty and are never cleared, so currencies
-        /// added to the cache later do not appear until the process restarts.
-        /// </summary>
-        private static readonly List<ExchangeCurrency> giveCurrencies = new List<ExchangeCurrency>();
-        private static readonly List<ExchangeCurrency> receiveCurrencies = new List<ExchangeCurrency>();
-
-        #endregion
-
-        #region Constructor
-
-        public ExchangeCurrenciesPage ()
-        {
-            InitializeComponent ();
-            Init ();
-        }
-
-        #endregion
-
-        #region Logic
-
-        private void Init ()
-        {
-            contentView.Margin = new Thickness (DeviceDisplay.MainDisplayInfo.Width * 0.05, DeviceDisplay.MainDisplayInfo.Height * 0.05,
-                                                DeviceDisplay.MainDisplayInfo.Width * 0.05, DeviceDisplay.MainDisplayInfo.Height * 0.05 + STATUSBAR_HEIGHT_IN_PX);
-            // Rebuilds only when one of the lists is empty; if a changer offers give currencies
-            // but no receive ones, every page opening scans again, and the Contains checks keep
-            // that from adding duplicates.
-            if(giveCurrencies.Count == 0 || receiveCurrencies.Count == 0)
-            {
-                foreach (BindingContextChange context in App.ChangeController.AllData)
-                {
-                    // Only rates whose changer name appears in App.ChangeController.AllData count,
-                    // so a cached rate from a changer that is not listed there adds no currency.
-                    IEnumerable<ExchangeCurrency> giveCurs = App.Cache.RateItems.Where (rate => rate.ChangerName.Equals (context.ChangerName)).Select (rate => rate.Give);
-                    IEnumerable<ExchangeCurrency> receiveCurs = App.Cache.RateItems.Where (rate => rate.ChangerName.Equals (context.ChangerName)).Select (rate => rate.Receive);
-
-                    foreach (ExchangeCurrency cur in giveCurs)
-                    {
-                        // Contains uses ExchangeCurrency equality; unless that type overrides
-                        // Equals, two separate instances of the same currency both stay in the
-                        // list.
-                        if (!giveCurrencies.Contains (cur))
-                            giveCurrencies.Add (cur);
-                    }
-
-                    foreach (ExchangeCurrency cur in receiveCurs)
-                    {
-                        if (!receiveCurrencies.Contains (cur))
-                            receiveCurrencies.Add (cur);
-                    }
-                }
-            }
-
-            // Each picker gets a fresh copy, so it never holds the shared static list itself.
-            List<ExchangeCurrency> buffGCur = GetBackCurrency (giveCurrencies);
-            List<ExchangeCurrency> buffRCur = GetBackCurrency (receiveCurrencies);
-
-            pickerGive.ItemsSource = buffGCur;
-
-            // Selects the first item only when nothing is selected and the list is not empty; with
-            // an empty list the picker stays at index -1.
-            if (pickerGive.SelectedIndex == -1 && buffGCur.Count > 0)
-                pickerGive.SelectedItem = buffGCur[0];
-
-            pickerReceive.ItemsSource = buffRCur;
-
-            if (pickerReceive.SelectedIndex == -1 && buffRCur.Count > 0)
-                pickerReceive.SelectedItem = buffRCur[0];
-
-            // ItemsSource was just set to a list that is never null, so this branch does not run
-            // after the assignment above.
-            if (pickerReceive.ItemsSource == null)
-                pickerReceive.ItemsSource = new List<ExchangeCurrency> ();
-        }
-
-        /// <summary>
-        /// Returns a new list holding the first occurrence of each item in its original order,
-        /// using the same equality as Contains.
-        /// </summary>
-        private List<ExchangeCurrency> GetBackCurrency (List<ExchangeCurrency> files)
-        {
-            List<ExchangeCurrency> buff = new List<ExchangeCurrency> ();
-
-            foreach (ExchangeCurrency item in files)
-            {
-                if (!buff.Contains (item))
-                    buff.Add (item);
-            }
-            return buff;
-        }
-
-        #endregion
-
         #region Templates
 
         /// <summary>
         /// Builds one row with four star-width columns in the ratio 34:25:23:18; on a 100-unit row
         /// that gives the changer name 34, the two amounts 25, the reserve 23 and the reviews 18.
         /// </summary>
-        private static ViewCell CreateRateCell ()
+        private static ViewCell LoadRateTemplate ()
         {
             Grid grid = new Grid ();
             grid.RowDefinitions.Add (new RowDefinition { Height = new GridLength (40, GridUnitType.Star) });

@@ -1,5 +1,4 @@
 using ObbeVan.Services;
-using ObbeVan.Models.Json;
 using ObbeVan.ViewModels;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Services;
