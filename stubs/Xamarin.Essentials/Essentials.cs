@@ -13,7 +13,7 @@ namespace Xamarin.Essentials
     public static class FileSystem
     {
         public static string AppDataDirectory =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ObbeVan");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ObbeVan");
     }
 
     public static class VersionTracking
