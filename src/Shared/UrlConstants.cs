@@ -28,7 +28,7 @@ namespace ObbeVan.Shared
         /// </summary>
         private static bool IsEnglishVersion => AppResources.Culture.TwoLetterISOLanguageName.ToLower() == "en" || SavingAppProperties.GetLanguageSelected() == StringConstants.LanguageEnglish;
         
-        public static string ApiLink() => IsMirrorRequired ? MirrorApiLinkString : DirectApiLinkString;
+        public static string ApiLink() => System.Environment.GetEnvironmentVariable("OBBEVAN_API_LINK") ?? (IsMirrorRequired ? MirrorApiLinkString : DirectApiLinkString);
 
         public static string SiteLink() => IsMirrorRequired ? MirrorSiteLinkString : DirectSiteLinkLangDependString;
 
