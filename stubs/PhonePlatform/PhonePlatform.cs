@@ -92,7 +92,8 @@ namespace ObbeVan.PhonePlatform
         private void BringToFront(Page page, string kind)
         {
             MarkShown(page);
-            Console.WriteLine($"{kind}: {page.GetType().Name} {page.Title}");
+            var shown = (page as IPageContainer<Page>)?.CurrentPage ?? page;
+            Console.WriteLine($"{kind}: {shown.GetType().Name} {shown.Title}");
         }
 
         private static void MarkShown(Page page)
