@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using ObbeVan.Contents;
 using ObbeVan.Models;
@@ -81,13 +82,13 @@ namespace ObbeVan.Tests
         }
 
         [Fact]
-        public void InsertAllDownloadedData_ClearsTheTableAndInsertsAgainAfterAConstraintFailure()
+        public async Task InsertAllDownloadedData_ClearsTheTableAndInsertsAgainAfterAConstraintFailure()
         {
             try
             {
-                DownloadedZipModelDatabase.InsertAllDownloadedData(new List<Changer> { new Changer { Id = 1, Name = "Renamed" } }).Wait();
+                await DownloadedZipModelDatabase.InsertAllDownloadedData(new List<Changer> { new Changer { Id = 1, Name = "Renamed" } });
                 var db = DependencyService.Get<ISQLite>().GetConnection();
-                Assert.Equal(new[] { "Renamed" }, db.Table<Changer>().ToListAsync().Result.Select(changer => changer.Name));
+                Assert.Equal(new[] { "Renamed" }, (await db.Table<Changer>().ToListAsync()).Select(changer => changer.Name));
             }
             finally
             {
@@ -96,23 +97,23 @@ namespace ObbeVan.Tests
         }
 
         [Fact]
-        public void IsTablesExistAndNotEmpty_IsFalseForAnEmptyOrAMissingTable()
+        public async Task IsTablesExistAndNotEmpty_IsFalseForAnEmptyOrAMissingTable()
         {
             var db = DependencyService.Get<ISQLite>().GetConnection();
             try
             {
-                Assert.True(DownloadedZipModelDatabase.IsTablesExistAndNotEmpty().Result);
-                db.ExecuteAsync("DELETE FROM Rates").Wait();
-                Assert.False(DownloadedZipModelDatabase.IsTablesExistAndNotEmpty().Result);
-                db.ExecuteAsync("DROP TABLE Rates").Wait();
-                Assert.False(DownloadedZipModelDatabase.IsTablesExistAndNotEmpty().Result);
+                Assert.True(await DownloadedZipModelDatabase.IsTablesExistAndNotEmpty());
+                await db.ExecuteAsync("DELETE FROM Rates");
+                Assert.False(await DownloadedZipModelDatabase.IsTablesExistAndNotEmpty());
+                await db.ExecuteAsync("DROP TABLE Rates");
+                Assert.False(await DownloadedZipModelDatabase.IsTablesExistAndNotEmpty());
             }
             finally
             {
-                db.CreateTableAsync<Rate>().Wait();
+                await db.CreateTableAsync<Rate>();
                 RestoreData();
             }
-            Assert.True(DownloadedZipModelDatabase.IsTablesExistAndNotEmpty().Result);
+            Assert.True(await DownloadedZipModelDatabase.IsTablesExistAndNotEmpty());
         }
 
         [Fact]
