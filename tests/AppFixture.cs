@@ -48,7 +48,7 @@ namespace ObbeVan.Tests
             _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
             _listener.Start();
             Task.Run(Serve);
-            Package = BuildPackage(Currencies, Changers, Rates, "last_update=14.12.2026 10:00:00\n");
+            Package = StandardPackage;
             Environment.SetEnvironmentVariable("OBBEVAN_API_LINK", PackageLink);
 
             var started = new TaskCompletionSource<bool>();
@@ -71,6 +71,8 @@ namespace ObbeVan.Tests
         public byte[] Package { get; set; }
 
         public string StartOutput { get; }
+
+        public static byte[] StandardPackage => BuildPackage(Currencies, Changers, Rates, "last_update=14.12.2026 10:00:00\n");
 
         public string Output => _output.ToString();
 
@@ -160,6 +162,23 @@ namespace ObbeVan.Tests
         {
             OnMain(() => LoadImageViewModel.Instance.ToolbarUpdateButtonCommand.Execute(null));
             WaitUntil(() => !LoadImageViewModel.Instance.IsZipPackageDownloading);
+        }
+
+        /// <summary>Serves the standard package again and downloads it.</summary>
+        public void RestoreData()
+        {
+            Environment.SetEnvironmentVariable("OBBEVAN_API_LINK", PackageLink);
+            Package = StandardPackage;
+            Download();
+            WaitUntil(() => LoadImageViewModel.Instance.ChangersList.Count == 3 && LoadImageViewModel.Instance.ChangersList.All(changer => changer.FeedbackPositive >= 0));
+        }
+
+        /// <summary>Restarts with stored data and closes the data-load popup that the start shows.</summary>
+        public void RestartPastPopup()
+        {
+            Restart();
+            WaitUntil(() => Popup != null);
+            Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
         }
 
         /// <summary>

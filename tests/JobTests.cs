@@ -94,9 +94,7 @@ namespace ObbeVan.Tests
             Assert.True(OnMain(SavingAppProperties.GetIsConsentAsked));
 
             var mark = _app.Output.Length;
-            _app.Restart();
-            WaitUntil(() => Popup != null);
-            Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
+            _app.RestartPastPopup();
             WaitUntil(() => Popup == null);
             var output = _app.Output.Substring(mark);
             Assert.DoesNotContain("consent: asked", output);
@@ -143,9 +141,7 @@ namespace ObbeVan.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("OBBEVAN_API_LINK", _app.PackageLink);
-                _app.Package = BuildPackage(Currencies, Changers, Rates, "last_update=14.12.2026 10:00:00\n");
-                _app.Download();
+                _app.RestoreData();
             }
         }
 
@@ -167,9 +163,7 @@ namespace ObbeVan.Tests
             Assert.Contains("Dollar USD", OnMain(() => ((Label)twoStep.Children[0]).Text));
             Assert.Equal("http://www.obbevan.com/index.php/?mt=twostep&from=1&to=4", OpenedBy(() => Click((Button)twoStep.Children[1])));
 
-            _app.Restart();
-            WaitUntil(() => Popup != null);
-            Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
+            _app.RestartPastPopup();
             Assert.Equal(new object[] { 1, 4 }, OnMain(() => new[] { Application.Current.Properties["FromCurrencySelected"], Application.Current.Properties["ToCurrencySelected"] }));
             SelectPair("Dollar USD", "Bitcoin BTC", "Обменник Север", "FastSwap", "CoinPort");
         }
@@ -246,9 +240,7 @@ namespace ObbeVan.Tests
             WaitForOffers("Обменник Север", "FastSwap", "CoinPort");
             Assert.Equal("Bitcoin BTC", OnMain(() => ViewModel.ToCySelectedItem.Name));
 
-            _app.Restart();
-            WaitUntil(() => Popup != null);
-            Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
+            _app.RestartPastPopup();
             Assert.Equal("Dollar USD ► Bitcoin BTC", OnMain(() => SavingAppProperties.GetSavedDirections().Single().DirectionToString));
 
             Click(Field<FloatingActionButtonView>(CurrenciesPage, "FloatingActionButtonAdd"));
@@ -338,9 +330,7 @@ namespace ObbeVan.Tests
                 Assert.Equal("Русский", OnMain(SavingAppProperties.GetLanguageSelected));
                 Assert.Equal("Currencies", OnMain(() => _app.MainPage.Children[0].Title));
 
-                _app.Restart();
-                WaitUntil(() => Popup != null);
-                Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
+                _app.RestartPastPopup();
                 Assert.Equal(new[] { "Валюты", "Открыть все обменники", "Настройки", "О приложении" },
                     OnMain(() => _app.MainPage.Children.Select(tab => tab.Title).ToList()));
             }
@@ -348,9 +338,7 @@ namespace ObbeVan.Tests
             {
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName);
                 OnMain(() => SettingsViewModel.Instance.LanguageSelected = "Auto");
-                _app.Restart();
-                WaitUntil(() => Popup != null);
-                Click(OnMain(() => Popup.FindByName<Button>("CloseButton")));
+                _app.RestartPastPopup();
             }
         }
 

@@ -35,13 +35,6 @@ namespace ObbeVan.Tests
 
         private static LoadImageViewModel ViewModel => LoadImageViewModel.Instance;
 
-        private void RestoreData()
-        {
-            _app.Package = BuildPackage(Currencies, Changers, Rates, "last_update=14.12.2026 10:00:00\n");
-            _app.Download();
-            WaitUntil(() => ViewModel.ChangersList.Count == 3 && ViewModel.ChangersList.All(changer => changer.FeedbackPositive >= 0));
-        }
-
         [Fact]
         public void DownloadedZipModel_ReadsWindows1251AndLeavesMissingEntriesEmpty()
         {
@@ -77,7 +70,7 @@ namespace ObbeVan.Tests
             }
             finally
             {
-                RestoreData();
+                _app.RestoreData();
             }
         }
 
@@ -92,7 +85,7 @@ namespace ObbeVan.Tests
             }
             finally
             {
-                RestoreData();
+                _app.RestoreData();
             }
         }
 
@@ -111,7 +104,7 @@ namespace ObbeVan.Tests
             finally
             {
                 await db.CreateTableAsync<Rate>();
-                RestoreData();
+                _app.RestoreData();
             }
             Assert.True(await DownloadedZipModelDatabase.IsTablesExistAndNotEmpty());
         }
@@ -137,7 +130,7 @@ namespace ObbeVan.Tests
             finally
             {
                 OnMain(() => SettingsViewModel.Instance.IsAlwaysDownloadNewSelected = false);
-                RestoreData();
+                _app.RestoreData();
             }
         }
 
