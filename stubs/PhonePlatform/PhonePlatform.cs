@@ -169,11 +169,15 @@ namespace ObbeVan.PhonePlatform
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            // A tick already queued when the callback declines must not call it again.
+            var stopped = false;
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() =>
             {
-                if (!callback())
-                    timer.Dispose();
+                if (stopped || callback())
+                    return;
+                stopped = true;
+                timer.Dispose();
             }), null, interval, interval);
         }
 
