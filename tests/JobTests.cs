@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ObbeVan.Contents;
 using ObbeVan.Models;
 using ObbeVan.Services;
@@ -161,9 +162,11 @@ namespace ObbeVan.Tests
             var twoStep = (StackLayout)content[2];
             WaitUntil(() => twoStep.IsVisible && !content[3].IsVisible);
             Assert.Contains("Dollar USD", OnMain(() => ((Label)twoStep.Children[0]).Text));
-            Assert.Equal("http://www.obbevan.com/index.php/?mt=twostep&from=1&to=4", OpenedBy(() => Click((Button)twoStep.Children[1])));
+            Assert.Equal("https://www.obbevan.com/index.php/?mt=twostep&from=1&to=4", OpenedBy(() => Click((Button)twoStep.Children[1])));
 
             _app.RestartPastPopup();
+            // The page made at the start shows the two-step offer for the kept pair too.
+            Assert.True(OnMain(() => ((StackLayout)CurrenciesPage.Content).Children[2].IsVisible));
             Assert.Equal(new object[] { 1, 4 }, OnMain(() => new[] { Application.Current.Properties["FromCurrencySelected"], Application.Current.Properties["ToCurrencySelected"] }));
             SelectPair("Dollar USD", "Bitcoin BTC", "Обменник Север", "FastSwap", "CoinPort");
         }
@@ -207,12 +210,15 @@ namespace ObbeVan.Tests
             Assert.Contains("98,000 Dollar USD", texts);
             Assert.Contains("1 Bitcoin BTC", texts);
             Assert.Contains("13 (Bitcoin BTC)", texts);
-            Assert.Equal("http://www.obbevan.ru/click.php?id=1&from=1&to=3", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("GoToChangerButton")))));
-            Assert.Equal("http://www.obbevan.ru/info.php?id=1", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("MoreDetailsButton")))));
+            Assert.Equal("https://www.obbevan.ru/click.php?id=1&from=1&to=3", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("GoToChangerButton")))));
+            Assert.Equal("https://www.obbevan.ru/info.php?id=1", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("MoreDetailsButton")))));
             // The English pages are wanted here, but cannot be reached from this machine.
             var english = OnMain(() => detail.FindByName<Button>("GoToChangerEngButton"));
             Assert.True(OnMain(() => english.IsVisible));
             Assert.False(OnMain(() => english.IsEnabled));
+            // The check's answer may come after the page has bound its buttons.
+            OnMain(() => ((ChangerRateDetailViewModel)detail.BindingContext).IsEnglishVersionAvailable = true);
+            Assert.True(OnMain(() => english.IsEnabled));
             CloseModal(detail);
         }
 
@@ -277,6 +283,19 @@ namespace ObbeVan.Tests
             Tap(OnMain(() => page.FindByName<BoxView>("BlSort")));
             WaitUntil(() => page.FindByName<Label>("BlLabel").Text == "BL ▼" && page.FindByName<Label>("ChangerLabel").Text == "Exchanger");
             Assert.Equal(new[] { "FastSwap", "Обменник Север", "CoinPort" }, Shown());
+
+            // The header's placeholder above the rows follows the header once it is laid out, and
+            // a further binding context builds nothing again.
+            var header = OnMain(() => (Grid)page.FindByName<Label>("ChangerLabel").Parent);
+            OnMain(() => header.Layout(new Rectangle(0, 0, 400, 40)));
+            Assert.Equal(40, OnMain(() => ((BoxView)list.Header).HeightRequest));
+            var container = OnMain(() =>
+            {
+                var fresh = new AllChangersPage();
+                fresh.BindingContext = null;
+                return (AbsoluteLayout)fresh.Content;
+            });
+            Assert.Equal(3, OnMain(() => container.Children.Count));
         }
 
         [Fact]
@@ -293,8 +312,11 @@ namespace ObbeVan.Tests
             var texts = Texts(detail);
             Assert.Contains("$ 80,000", texts);
             Assert.Contains("45", texts);
-            Assert.Equal("http://www.obbevan.ru/click.php?id=2", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("GoToChangerButton")))));
-            Assert.Equal("http://www.obbevan.ru/info.php?id=2", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("MoreDetailsButton")))));
+            Assert.Equal("https://www.obbevan.ru/click.php?id=2", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("GoToChangerButton")))));
+            Assert.Equal("https://www.obbevan.ru/info.php?id=2", OpenedBy(() => Click(OnMain(() => detail.FindByName<Button>("MoreDetailsButton")))));
+            var english = OnMain(() => detail.FindByName<Button>("MoreDetailsEngButton"));
+            OnMain(() => ((ChangerDetailViewModel)detail.BindingContext).IsEnglishVersionAvailable = true);
+            Assert.True(OnMain(() => english.IsEnabled));
             CloseModal(detail);
         }
 
@@ -354,11 +376,38 @@ namespace ObbeVan.Tests
         }
 
         [Fact]
-        public void BackButton_FirstPressShowsBackToExit()
+        public void BackButton_FirstPressShowsBackToExitAndTheSecondClosesTheApp()
         {
             var mark = _app.Output.Length;
             Assert.True(OnMain(() => _app.MainPage.SendBackButtonPressed()));
             Assert.Contains("toast: Back to exit", _app.Output.Substring(mark));
+
+            var platform = DependencyService.Get<ICommonPlatformDependentMethods>();
+            var closing = new ClosingRecorder();
+            DependencyService.RegisterSingleton<ICommonPlatformDependentMethods>(closing);
+            try
+            {
+                Assert.True(OnMain(() => _app.MainPage.SendBackButtonPressed()));
+                Assert.True(closing.Closed);
+            }
+            finally
+            {
+                DependencyService.RegisterSingleton(platform);
+            }
+        }
+
+        /// <summary>Records the app's request to close instead of ending the test run.</summary>
+        private sealed class ClosingRecorder : ICommonPlatformDependentMethods
+        {
+            public bool Closed { get; private set; }
+
+            public void CloseApplication() => Closed = true;
+
+            public void ShortAlert(string message)
+            {
+            }
+
+            public Task<bool> CheckIsExsists(string checkUrl, int timeout = 5000) => Task.FromResult(false);
         }
     }
 }

@@ -211,9 +211,9 @@ namespace ObbeVan.Tests
         }
 
         [Fact]
-        public void WorkWithWebUtilscs_MakesAnAsciiHttpUrlOrNull()
+        public void WorkWithWebUtilscs_MakesAnAsciiUrlKeepingHttpsOrNull()
         {
-            Assert.Equal("http://www.obbevan.ru/info.php?id=1", WorkWithWebUtilscs.StringToUrlPath("https://www.obbevan.ru/info.php?id=1"));
+            Assert.Equal("https://www.obbevan.ru/info.php?id=1", WorkWithWebUtilscs.StringToUrlPath("https://www.obbevan.ru/info.php?id=1"));
             Assert.Equal("http://xn--90aiufb.xn--p1ai/", WorkWithWebUtilscs.StringToUrlPath("обмен.рф"));
             Assert.Null(WorkWithWebUtilscs.StringToUrlPath("https://"));
             Assert.Throws<ArgumentNullException>(() => WorkWithWebUtilscs.StringToUrl("https://"));
@@ -294,6 +294,9 @@ namespace ObbeVan.Tests
                 picker.ItemsSource = null;
                 picker.SelectedItem = items[1];
                 Assert.Equal(-1, picker.SelectedIndex);
+
+                picker.ItemsSource = new List<Currency> { new Currency { Id = 2 } };
+                Assert.Equal(new[] { "" }, picker.Items);
             });
         }
 

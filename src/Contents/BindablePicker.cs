@@ -139,11 +139,11 @@ namespace ObbeVan.Contents
                     string name = string.Empty;
                     if(picker.DisplayProperty != null)
                     {
-                        // Property names match ignoring case. If none matches, the entry is an
-                        // empty string.
+                        // Property names match ignoring case. If none matches, or it holds null,
+                        // the entry is an empty string.
                         var propDef = item.GetType().GetRuntimeProperties().FirstOrDefault(p => string.Equals(p.Name, picker.DisplayProperty, StringComparison.OrdinalIgnoreCase));
                         if(propDef != null)
-                            name = propDef.GetValue(item).ToString();
+                            name = propDef.GetValue(item)?.ToString() ?? string.Empty;
                     }
                     else
                     {

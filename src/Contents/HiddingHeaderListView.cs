@@ -43,8 +43,10 @@ namespace ObbeVan.Contents
         {
             base.OnBindingContextChanged();
 
-            // Each binding context change adds these children again, because nothing here removes
-            // the earlier ones.
+            // The children are built at the first binding context change only.
+            if (Children.Count > 0)
+                return;
+
             if (ListViewForHeader != null)
                 Children.Add(CreateList());
 
@@ -116,6 +118,7 @@ namespace ObbeVan.Contents
             };
 
             _loadingStackLayout.SetBinding(StackLayout.WidthRequestProperty, new Binding("Width") { Source = this });
+            _loadingStackLayout.SetBinding(StackLayout.HeightRequestProperty, new Binding("Height") { Source = HiddingHeader });
 
             return _loadingStackLayout;
         }
@@ -152,12 +155,13 @@ namespace ObbeVan.Contents
             {
                 ListViewForHeader.ShouldShowHeader += OnShouldShowHeader;
                 // A placeholder of the header's size keeps the first rows from sitting under the
-                // overlaid header.
-                ListViewForHeader.Header = new BoxView
+                // overlaid header; its height follows the header's, which is laid out later.
+                var headerPlaceholder = new BoxView
                 {
-                    HeightRequest = HiddingHeader.Height,
                     WidthRequest = HiddingHeader.Width
                 };
+                headerPlaceholder.SetBinding(BoxView.HeightRequestProperty, new Binding("Height") { Source = HiddingHeader });
+                ListViewForHeader.Header = headerPlaceholder;
 
                 // The refresh events drive the flip between the header and the "refreshing"
                 // banner.

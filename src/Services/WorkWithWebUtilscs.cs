@@ -9,17 +9,18 @@ namespace ObbeVan.Services
     {
         /// <summary>
         /// Strips any scheme, converts the text to ASCII with IdnMapping and percent-encodes it.
-        /// UriBuilder then supplies the default http scheme, so an https input comes back as http.
+        /// An https input keeps its scheme; otherwise UriBuilder supplies the default http one.
         /// </summary>
         public static string StringToUrlPath(string str)
         {
             var uri = string.Empty;
             var idn = new System.Globalization.IdnMapping();
+            var scheme = str.StartsWith("https://") ? "https://" : "";
             var s = str.Replace("http://", "")
                 .Replace("https://", "");
             try
             {
-                uri = new UriBuilder(HttpUtility.UrlPathEncode(idn.GetAscii(s)))
+                uri = new UriBuilder(scheme + HttpUtility.UrlPathEncode(idn.GetAscii(s)))
                     .Uri.AbsoluteUri;
             }
             catch (ArgumentException e)

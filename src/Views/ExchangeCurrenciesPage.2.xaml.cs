@@ -172,7 +172,6 @@ namespace ObbeVan.Views
             content.Children.Add(ToCy);
 
             var doubleChangeLayout = new StackLayout();
-            doubleChangeLayout.SetBinding(VisualElement.IsVisibleProperty, "IsDirectChange");
             var directChangeTrigger = new DataTrigger(typeof(StackLayout))
             {
                 Binding = new Binding("IsDirectChange"),

@@ -36,8 +36,7 @@ namespace ObbeVan.Views
 			}
             else
             {
-                Process.GetCurrentProcess().CloseMainWindow();
-                Process.GetCurrentProcess().Close();
+                DependencyService.Get<ICommonPlatformDependentMethods>()?.CloseApplication();
             }
             // Returning true keeps the default back navigation from running, so only the branch
             // above decides what happens.
