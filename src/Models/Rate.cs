@@ -94,12 +94,12 @@ namespace ObbeVan.Models
         /// Отдаваемая валюта в строчном варианте.
         /// </summary>
         public string CurrencyGiveValueToString =>
-                    $"{AppResources.Give}:\n{CurrencyGiveValue:##,#.####}";
+                    $"{AppResources.Give}:\n{CurrencyGiveValue:##,0.####}";
 
         /// <summary>
         /// Получаемая валюта в строчном варианте.
         /// </summary>
         public string CurrencyReceiveValueToString =>
-                    $"{AppResources.Get}:\n{CurrencyReceiveValue:##,#.####}";
+                    $"{AppResources.Get}:\n{CurrencyReceiveValue:##,0.####}";
     }
 }

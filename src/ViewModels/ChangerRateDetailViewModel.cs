@@ -69,17 +69,16 @@ namespace ObbeVan.ViewModels
         {
             get
             {
-                // Custom format with group separators and up to six decimals, no forced zero:
-                // 1234.5 gives "1,234.5", while 0 gives an empty number part, leaving only " " and
-                // the name.
-                return String.Format("{0:####,#.######}", ChangerRateItem.CurrencyGiveValue) + " " + _fromCurrency.Name;
+                // Custom format with group separators, up to six decimals and a leading zero:
+                // 1234.5 gives "1,234.5" and 0.5 gives "0.5".
+                return String.Format("{0:####,0.######}", ChangerRateItem.CurrencyGiveValue) + " " + _fromCurrency.Name;
             }
         }
         public string CurrencyReceiveString
         {
             get
             {
-                return String.Format("{0:####,#.######}", ChangerRateItem.CurrencyReceiveValue) + " " + _toCurrency.Name;
+                return String.Format("{0:####,0.######}", ChangerRateItem.CurrencyReceiveValue) + " " + _toCurrency.Name;
             }
         }
         public string Reserve

@@ -361,13 +361,10 @@ namespace ObbeVan.ViewModels
         public List<ChangerForDisplaying> ChangersListAfterSearch
         {
             get => _changersListAfterSearch;
-            // Null input throws when the copy is made. An empty list is ignored, so the previous
-            // filtered result stays on screen when the source becomes empty.
+            // Null input throws when the copy is made.
             set
             {
                 var items = new List<ChangerForDisplaying>(value);
-                if (!items.Any())
-                    return;
 
                 if (string.IsNullOrWhiteSpace(SearchText))
                 {
@@ -627,9 +624,9 @@ namespace ObbeVan.ViewModels
             }
             else
             {
-                // With two or fewer currencies nothing is selected and no rates are loaded. Saved
+                // With fewer than two currencies nothing is selected and no rates are loaded. Saved
                 // ids not found in the list fall back to the first and second entries.
-                if (CurrenciesList.Count > 2)
+                if (CurrenciesList.Count >= 2)
                 {
                     // Setting the selected items persists their ids and notifies the message, so
                     // this line also overwrites the saved values with the fallback when the saved
