@@ -211,12 +211,12 @@ namespace ObbeVan.Tests
         }
 
         [Fact]
-        public void WorkWithWebUtilscs_MakesAnAsciiUrlKeepingHttpsOrNull()
+        public void WorkWithWebUtils_MakesAnAsciiUrlKeepingHttpsOrNull()
         {
-            Assert.Equal("https://www.obbevan.ru/info.php?id=1", WorkWithWebUtilscs.StringToUrlPath("https://www.obbevan.ru/info.php?id=1"));
-            Assert.Equal("http://xn--90aiufb.xn--p1ai/", WorkWithWebUtilscs.StringToUrlPath("обмен.рф"));
-            Assert.Null(WorkWithWebUtilscs.StringToUrlPath("https://"));
-            Assert.Throws<ArgumentNullException>(() => WorkWithWebUtilscs.StringToUrl("https://"));
+            Assert.Equal("https://www.obbevan.ru/info.php?id=1", WorkWithWebUtils.StringToUrlPath("https://www.obbevan.ru/info.php?id=1"));
+            Assert.Equal("http://xn--90aiufb.xn--p1ai/", WorkWithWebUtils.StringToUrlPath("обмен.рф"));
+            Assert.Null(WorkWithWebUtils.StringToUrlPath("https://"));
+            Assert.Throws<ArgumentNullException>(() => WorkWithWebUtils.StringToUrl("https://"));
         }
 
         [Fact]

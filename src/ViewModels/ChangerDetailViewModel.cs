@@ -79,7 +79,7 @@ namespace ObbeVan.ViewModels
                 // between reads.
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkString(this.ChangerItem.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkString(this.ChangerItem.Id)));
                 });
             }
         }
@@ -90,7 +90,7 @@ namespace ObbeVan.ViewModels
             {
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerLinkString(this.ChangerItem.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerLinkString(this.ChangerItem.Id)));
                 });
             }
         }
@@ -103,7 +103,7 @@ namespace ObbeVan.ViewModels
                 // property.
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkStringEng(ChangerItem.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkStringEng(ChangerItem.Id)));
                 }, () => 
                 {
                     return IsEnglishVersionAvailable;
@@ -117,7 +117,7 @@ namespace ObbeVan.ViewModels
             {
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerLinkStringEng(ChangerItem.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerLinkStringEng(ChangerItem.Id)));
                 }, () =>
                 {
                     return IsEnglishVersionAvailable;

@@ -102,7 +102,7 @@ namespace ObbeVan.ViewModels
             {
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkString(this.ChangerRateItem.ChangerId)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkString(this.ChangerRateItem.ChangerId)));
                 });
             }
         }
@@ -115,7 +115,7 @@ namespace ObbeVan.ViewModels
                 {
                     // Rates link needs both currency ids, so _fromCurrency and _toCurrency must
                     // not be null.
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerRatesLinkString(this.ChangerRateItem.ChangerId, this._fromCurrency.Id, this._toCurrency.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerRatesLinkString(this.ChangerRateItem.ChangerId, this._fromCurrency.Id, this._toCurrency.Id)));
                 });
             }
         }
@@ -125,7 +125,7 @@ namespace ObbeVan.ViewModels
             {
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkStringEng(ChangerRateItem.ChangerId)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerDetailsLinkStringEng(ChangerRateItem.ChangerId)));
                 }, () =>
                 {
                     return IsEnglishVersionAvailable;
@@ -139,7 +139,7 @@ namespace ObbeVan.ViewModels
             {
                 return new Command(() =>
                 {
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(UrlConstants.DirectSiteChangerRatesLinkStringEng(ChangerRateItem.ChangerId, this._fromCurrency.Id, this._toCurrency.Id)));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(UrlConstants.DirectSiteChangerRatesLinkStringEng(ChangerRateItem.ChangerId, this._fromCurrency.Id, this._toCurrency.Id)));
                 }, () =>
                 {
                     return IsEnglishVersionAvailable;

@@ -138,7 +138,7 @@ namespace ObbeVan.ViewModels
             new Command(() =>
             {
                 if (_doubleChangeLink != string.Empty)
-                    Device.OpenUri(WorkWithWebUtilscs.StringToUrl(_doubleChangeLink));
+                    Device.OpenUri(WorkWithWebUtils.StringToUrl(_doubleChangeLink));
             });
 
         public bool IsDirectChange

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace ObbeVan.Services
 {
-    public class WorkWithWebUtilscs
+    public class WorkWithWebUtils
     {
         /// <summary>
         /// Strips any scheme, converts the text to ASCII with IdnMapping and percent-encodes it.
