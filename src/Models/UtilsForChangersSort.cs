@@ -10,7 +10,7 @@ namespace ObbeVan.Models
     /// Each instance is one column of the office list. The enum value names the column and its
     /// direction, and CurrentSorting applies it.
     /// </summary>
-    public sealed class UtilsForChangersSort : UBase
+    public sealed class UtilsForChangersSort : UtilsForSortBase
     {
         public static UtilsForChangersSort.SortBy CurrentSorting
         {
@@ -62,8 +62,8 @@ namespace ObbeVan.Models
         public UtilsForChangersSort(string name, string nameInc, string nameDec)
             : base(name, nameInc, nameDec) {
             
-            // A duplicate, by the equality UBase defines, is not added again; only a console
-            // message results.
+            // A duplicate, by the equality UtilsForSortBase defines, is not added again; only a
+            // console message results.
             bool isAdded = SortsList.Add(this);
 
             if (!isAdded)

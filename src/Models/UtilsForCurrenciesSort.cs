@@ -10,7 +10,7 @@ namespace ObbeVan.Models
     /// Each instance is one column of the currency-rate list with a plain title and titles ending
     /// in ▲ and ▼. CurrentSorting chooses which column gets SetSort.
     /// </summary>
-    public sealed class UtilsForCurrenciesSort : UBase
+    public sealed class UtilsForCurrenciesSort : UtilsForSortBase
     {
         public static UtilsForCurrenciesSort.SortBy CurrentSorting
         {

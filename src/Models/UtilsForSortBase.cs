@@ -4,14 +4,14 @@ namespace ObbeVan.Models
     /// Display text for an item that may be unsorted, ascending or descending. The state starts out
     /// unsorted.
     /// </summary>
-    public abstract class UBase
+    public abstract class UtilsForSortBase
     {
         private readonly string _name;
         private readonly string _nameInc;
         private readonly string _nameDec;
         private bool? _isInc;
 
-        protected UBase(string name, string nameInc, string nameDec)
+        protected UtilsForSortBase(string name, string nameInc, string nameDec)
         {
             _name = name;
             _nameInc = nameInc;
