@@ -228,12 +228,8 @@ namespace ObbeVan.Contents
             }
         }
 
-        /// <summary>
-        /// The registered name differs from the property name, so a binding made by name to
-        /// HiddingHeader will not find this property.
-        /// </summary>
         private static BindableProperty _hiddingHeader =
-          BindableProperty.Create("HiddddingHeader", typeof(Grid), typeof(Grid));
+          BindableProperty.Create("HiddingHeader", typeof(Grid), typeof(Grid));
 
         private static BindableProperty _listViewForHeader =
             BindableProperty.Create("ListViewForHeader", typeof(ListViewWithScroll), typeof(ListViewWithScroll));
