@@ -68,8 +68,7 @@ namespace ObbeVan
                     return null;
                 }
 
-                var memoryStream = new MemoryStream(_downloadedZipBlob);
-                return memoryStream;
+                return new MemoryStream(_downloadedZipBlob);
             }
             catch (Exception)
             {

@@ -29,7 +29,7 @@ namespace ObbeVan.Contents
         public static readonly BindableProperty NothingFoundPlaceholderProperty =
             BindableProperty.Create(nameof(NothingFoundPlaceholder), typeof(string), typeof(BindablePicker), null);
 
-        public BindablePicker() => this.SelectedIndexChanged += new EventHandler(OnSelectedIndexChanged);
+        public BindablePicker() => this.SelectedIndexChanged += OnSelectedIndexChanged;
 
         /// <summary>
         /// This hides Picker.ItemsSource. The bindable type is IEnumerable, but the getter casts to

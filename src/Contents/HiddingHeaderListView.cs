@@ -202,10 +202,8 @@ namespace ObbeVan.Contents
         /// The header only moves when the requested state differs from _isHeaderVisible, so
         /// repeated scroll events with the same value do not restart the animation.
         /// </summary>
-        private async void OnShouldShowHeader(object sender, bool arg)
+        private async void OnShouldShowHeader(object sender, bool value)
         {
-            var value = arg;
-
             var hasValue = _lastShowValue.HasValue && _lastShowValue.Value == value;
             if (!hasValue)
             {

@@ -445,12 +445,11 @@ namespace ObbeVan.ViewModels
 
             try
             {
-                byte[] fileData;
                 using (var httpResponse = await Client.GetAsync(zipDataPackageUrl).ConfigureAwait(continueOnCapturedContext: false))
                 {
                     if (httpResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        fileData = await httpResponse.Content.ReadAsByteArrayAsync().ConfigureAwait(continueOnCapturedContext: false);
+                        var fileData = await httpResponse.Content.ReadAsByteArrayAsync().ConfigureAwait(continueOnCapturedContext: false);
                         var downloadedModel = new DownloadedZipModel(fileData);
 
                         if (downloadedModel.GetBmInfoStream != StreamReader.Null)
@@ -560,13 +559,12 @@ namespace ObbeVan.ViewModels
                                 var id = ConvertStringToInt(lineSplitted[0]);
                                 if (id != null)
                                 {
-                                    var reserve = ConvertStringToInt(lineSplitted[4]);
                                     var changer = new Changer()
                                     {
                                         Id = id.Value,
                                         Name = lineSplitted[1],
                                         Bl = ConvertStringToInt(lineSplitted[3]) ?? 0,
-                                        Reserves = reserve ?? 0
+                                        Reserves = ConvertStringToInt(lineSplitted[4]) ?? 0
                                     };
 
                                     changersList.Add(changer);

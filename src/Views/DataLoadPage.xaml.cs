@@ -73,8 +73,6 @@ namespace ObbeVan.Views
 
                 LoadDataText.Opacity = 1;
                 LoadDataText.TranslationX = 0;
-                LoadDataText.TranslationX = 0;
-                LoadDataText.Opacity = 1;
             }
         }
 
@@ -87,17 +85,9 @@ namespace ObbeVan.Views
 
             // The text animates first; the buttons start scaling only after both its slide and
             // fade finish.
-            var translateLength = (uint)400;
-            await Task.WhenAll(new Task[] {
-                new Func<Task>(async () =>
-                {
-                    await Task.WhenAll(
-                        LoadDataText.TranslateTo(0, 0, (uint)translateLength, Easing.SpringOut),
-                        LoadDataText.FadeTo(1, 250));
-                    
-                })
-                ()
-            });
+            await Task.WhenAll(
+                LoadDataText.TranslateTo(0, 0, 400, Easing.SpringOut),
+                LoadDataText.FadeTo(1, 250));
 
             await Task.WhenAll(
                 DownloadDataButton.ScaleTo(1, 250),
@@ -134,8 +124,7 @@ namespace ObbeVan.Views
 
             // Moves the logo up by one button height plus its margins, filling the space the faded
             // buttons leave before the frame shrinks.
-            await Task.WhenAll(
-                RatesLogoImage.TranslateTo(0, -(AlwaysDownloadDataButton.Height + AlwaysDownloadDataButton.Margin.Bottom + RatesLogoImage.Margin.Top), 100));
+            await RatesLogoImage.TranslateTo(0, -(AlwaysDownloadDataButton.Height + AlwaysDownloadDataButton.Margin.Bottom + RatesLogoImage.Margin.Top), 100);
 
             FrameContainer.Animate(
                 "HideAnimation",
