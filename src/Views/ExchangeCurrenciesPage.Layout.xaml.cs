@@ -104,7 +104,7 @@ namespace ObbeVan.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 FontSize = 13,
-                TextColor = Color.FromRgb(64, 64, 64)
+                TextColor = ResourceColor("MainGrayColor")
             };
             Grid.SetColumn(label, column);
             var tap = new TapGestureRecognizer();
@@ -266,8 +266,8 @@ namespace ObbeVan.Views
 
             FloatingActionButtonAdd = new FloatingActionButtonView { IsVisible = true };
             FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ImageNameProperty, "sharp_star_border.png");
-            FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ColorNormalProperty, Color.FromRgb(91, 177, 19));
-            FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ColorPressedProperty, Color.FromRgb(82, 161, 18));
+            FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ColorNormalProperty, ResourceColor("MainGreenColor"));
+            FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ColorPressedProperty, ResourceColor("DarkMainGreenColor"));
             FloatingActionButtonAdd.SetValue(FloatingActionButtonView.ColorRippleProperty, Color.FromRgb(117, 206, 53));
             FloatingActionButtonAdd.SetValue(FloatingActionButtonView.HasShadowProperty, true);
             FloatingActionButtonAdd.SetValue(FloatingActionButtonView.SizeProperty, FloatingActionButtonSize.Normal);

@@ -3,7 +3,6 @@ using ObbeVan.ViewModels;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Services;
 using System;
-using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -26,9 +25,9 @@ namespace ObbeVan.Views
         protected override bool OnBackButtonPressed()
         {
 			//Allow to press back button 2 times to exit
-			long currentTime = DateTime.UtcNow.Ticks / 10000;
-			// Ticks / 10000 gives milliseconds, so a second press within 2000 ms of the last one
-			// exits; _lastPress starts at 0, so the first press always only alerts.
+			long currentTime = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
+			// A second press within 2000 ms of the last one exits; _lastPress starts at 0, so the
+			// first press always only alerts.
 			if (currentTime - _lastPress > 2000)
             {
 				DependencyService.Get<ICommonPlatformDependentMethods>()?.ShortAlert(Resx.AppResources.BackToExit);
