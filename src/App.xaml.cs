@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObbeVan.Resx;
+using ObbeVan.Shared;
 
 namespace ObbeVan
 {
@@ -21,8 +22,8 @@ namespace ObbeVan
                 // as "Auto" or nothing saved, falls back to the device locale.
                 var ci = SavingAppProperties.GetLanguageSelected() switch
                 {
-                    "Русский" => new CultureInfo("ru-RU"),
-                    "English" => new CultureInfo("en-US"),
+                    StringConstants.LanguageRussian => new CultureInfo("ru-RU"),
+                    StringConstants.LanguageEnglish => new CultureInfo("en-US"),
                     _ => DependencyService.Get<ILocalize>().GetLanguageForLocalization()
                 };
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using ObbeVan.Models;
+using ObbeVan.Shared;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -75,7 +76,7 @@ namespace ObbeVan.Services
                         return selected;
                 }
             }
-            return "Auto";
+            return StringConstants.LanguageAuto;
         }
 
 

@@ -44,9 +44,9 @@ namespace ObbeVan.ViewModels
             {
                 // True only for an English culture or an explicit English choice, and then only if
                 // the RKN setting is off and Russian was not chosen explicitly.
-                if(AppResources.Culture.TwoLetterISOLanguageName.ToLower() == "en" || SavingAppProperties.GetLanguageSelected() == "English")
+                if(AppResources.Culture.TwoLetterISOLanguageName.ToLower() == "en" || SavingAppProperties.GetLanguageSelected() == StringConstants.LanguageEnglish)
                 {
-                    if (!SavingAppProperties.GetIsRKNSelected() && SavingAppProperties.GetLanguageSelected() != "Русский")
+                    if (!SavingAppProperties.GetIsRKNSelected() && SavingAppProperties.GetLanguageSelected() != StringConstants.LanguageRussian)
                     {
                         return true;
                     }

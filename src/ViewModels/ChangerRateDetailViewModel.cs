@@ -48,9 +48,9 @@ namespace ObbeVan.ViewModels
             get
             {
                 // Same rule as on the exchanger detail page; keep the two in step.
-                if (AppResources.Culture.TwoLetterISOLanguageName.ToLower() == "en" || SavingAppProperties.GetLanguageSelected() == "English")
+                if (AppResources.Culture.TwoLetterISOLanguageName.ToLower() == "en" || SavingAppProperties.GetLanguageSelected() == StringConstants.LanguageEnglish)
                 {
-                    if (!SavingAppProperties.GetIsRKNSelected() && SavingAppProperties.GetLanguageSelected() != "Русский")
+                    if (!SavingAppProperties.GetIsRKNSelected() && SavingAppProperties.GetLanguageSelected() != StringConstants.LanguageRussian)
                     {
                         return true;
                     }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 
+using ObbeVan.Shared;
 using ObbeVan.ViewModels;
 
 using Xamarin.Forms;
@@ -74,17 +75,17 @@ namespace ObbeVan.Views {
 
         async void LanguageChangeTap(object sender, EventArgs e) {
             string selectedAction = await DisplayActionSheet(null, Resx.AppResources.Cancel, null,
-                           "English", "Русский"
+                           StringConstants.LanguageEnglish, StringConstants.LanguageRussian
                       );
 
             switch (selectedAction) {
-                case "Русский":
+                case StringConstants.LanguageRussian:
                     // Only the label changes; the TwoWay binding carries the choice to
                     // LanguageSelected. Cancel or dismissal matches no case.
                     LanguageLabel.Text = selectedAction;
                     break;
 
-                case "English":
+                case StringConstants.LanguageEnglish:
                     LanguageLabel.Text = selectedAction;
                     break;
             }
@@ -92,7 +93,7 @@ namespace ObbeVan.Views {
 
         async void MoreApps_OnTapped(object sender, EventArgs e) {
             try {
-                var uri = new Uri("https://play.google.com/store/apps/developer?id=Sample+Studio");
+                var uri = new Uri(UrlConstants.BrowserDeveloperLink);
                 // Failures to open the store page are swallowed, so the tap does nothing visible.
                 var success = await Xamarin.Essentials.Launcher.CanOpenAsync(uri);
                 if (success) {

@@ -1,5 +1,6 @@
 using ObbeVan.Resx;
 using ObbeVan.Services;
+using ObbeVan.Shared;
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -13,10 +14,10 @@ namespace ObbeVan.Views
     public class TranslateExtension : IMarkupExtension
     {
         /// <summary>
-        /// Built lazily once and shared by every instance; the base name must match the embedded
-        /// resource, the same string as ResourceId.
+        /// Built lazily once and shared by every instance; its base name, ResourceId, is the
+        /// embedded resource's.
         /// </summary>
-        static readonly Lazy<ResourceManager> ResMgr = new Lazy<ResourceManager>(() => new ResourceManager("ObbeVan.Resx.AppResources", typeof(TranslateExtension).GetTypeInfo().Assembly));
+        static readonly Lazy<ResourceManager> ResMgr = new Lazy<ResourceManager>(() => new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly));
         readonly CultureInfo ci;
         const string ResourceId = "ObbeVan.Resx.AppResources";
 
@@ -29,17 +30,17 @@ namespace ObbeVan.Views
         public TranslateExtension()
         {
             // On other platforms ci stays null, so GetString falls back to the current UI culture.
-            if (Device.RuntimePlatform == "iOS" || Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
             {
                 string selectedLanguage = SavingAppProperties.GetLanguageSelected();
                 if (selectedLanguage != null)
                 {
                     switch (selectedLanguage)
                     {
-                        case "Русский":
+                        case StringConstants.LanguageRussian:
                             ci = new CultureInfo("ru-RU");
                             return;
-                        case "English":
+                        case StringConstants.LanguageEnglish:
                             ci = new CultureInfo("en-US");
                             return;
                     }
